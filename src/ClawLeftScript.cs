@@ -1,0 +1,35 @@
+using UnityEngine;
+
+public class ClawLeftScript : MonoBehaviour {
+
+	ClawHorizontalScript clawScript;
+
+	// Use this for initialization
+	void Start() {
+		clawScript = GameObject.Find("Sphere").GetComponent<ClawHorizontalScript>();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		// Both claws read the shared flag every frame, and the motors are reapplied to match it.
+		// The left claw closes with negative speed.
+		if(clawScript.isClawClosed)
+		{
+			JointMotor2D motor;
+			motor = new JointMotor2D();
+			motor.motorSpeed = -400.0f;
+			motor.maxMotorTorque = 8000.0f;
+			transform.GetComponent<HingeJoint2D>().motor = motor;
+			transform.GetComponent<HingeJoint2D>().useMotor = true;
+		}
+		else
+		{
+			JointMotor2D motor;
+			motor = new JointMotor2D();
+			motor.motorSpeed = 400.0f;
+			motor.maxMotorTorque = 8000.0f;
+			transform.GetComponent<HingeJoint2D>().motor = motor;
+			transform.GetComponent<HingeJoint2D>().useMotor = true;
+		}
+	}
+}
