@@ -134,7 +134,7 @@ namespace UnityEngine
 			while(!quit)
 			{
 				Frame();
-				Thread.Sleep(20);
+				Thread.Sleep(TimeSpan.FromSeconds(step));
 			}
 			Quit();
 		}
