@@ -108,7 +108,7 @@ public class GameTests : IDisposable
 		
 		public void Steer(float angle, float length)
 		{
-			socket.Send("{\"selector\":\"update\",\"angle\":" + angle + ",\"length\":" + length + "}");
+			socket.Send(FormattableString.Invariant($"{{\"selector\":\"update\",\"angle\":{angle},\"length\":{length}}}"));
 		}
 	}
 	
@@ -163,6 +163,7 @@ public class GameTests : IDisposable
 	{
 		Controller first = new Controller().Join();
 		Controller second = new Controller().Join();
+		Assert.Contains("\"character\":0", first.Got("character"));
 		Assert.Contains("\"character\":1", second.Got("character"));
 		Frames(5);
 		Assert.Empty(Cats());
