@@ -77,9 +77,9 @@ public class MainScript : MonoBehaviour {
 	public System.Collections.IEnumerator WaitForIP()
 	{
 		yield return www;
-		// The file text is used directly as the host, port 80.
-		url = "http://" + www.text + ":80";
-		ipText.GetComponent<TextMesh>().text = www.text;
+		// The file text, without the line break it may end with, is the host, port 80.
+		url = "http://" + www.text.Trim() + ":80";
+		ipText.GetComponent<TextMesh>().text = www.text.Trim();
 		Debug.Log(url);
 		
 		socket = new Client(url);
@@ -109,45 +109,54 @@ public class MainScript : MonoBehaviour {
 		data.serialized = e.Message.MessageText;
 		
 		string selector = data.ToString("selector");
-		if(selector == "connection")
+		// Update reads and adds to the same lists on the main thread.
+		lock(playerIDs)
 		{
-			// IDs are appended in join order, and their index serves as the character and player
-			// slot. Late or overflow joiners still get a slot.
-			playerIDs.Add(data.ToString("id"));
+			if(selector == "connection")
+			{
+				// IDs are appended in join order, and their index serves as the character and player
+				// slot. Late joiners still get a slot; overflow joiners are dropped.
+				playerIDs.Add(data.ToString("id"));
 			
-			JSON json = new JSON ();
+				JSON json = new JSON ();
 		
-			if(isInProgress)
-			{
-				json["to"] = playerIDs[playerIDs.Count - 1];
-				Emit("inprogress", json);
-			}
-			else if(playerIDs.Count > 32)
-			{
-				json["to"] = playerIDs[playerIDs.Count - 1];
-				Emit("full", json);
-			}
-			else
-			{
-				json["to"] = playerIDs[playerIDs.Count - 1];
-				json["character"] = playerIDs.Count - 1;
-				Emit("character", json);
-			}
-		}
-		
-		if(selector == "update")
-		{
-			string id = data.ToString("id");
-			float angle = data.ToFloat("angle");
-			float length = data.ToFloat("length");
-			
-			// Input for an unknown id is ignored.
-			for(int i = 0; i < players.Count; i++)
-			{
-				if(id == playerScripts[i].id)
+				if(isInProgress)
 				{
-					playerScripts[i].angle = angle;
-					playerScripts[i].length = length;
+					json["to"] = playerIDs[playerIDs.Count - 1];
+					Emit("inprogress", json);
+				}
+				else if(playerIDs.Count > 32)
+				{
+					json["to"] = playerIDs[playerIDs.Count - 1];
+					Emit("full", json);
+				}
+				else
+				{
+					json["to"] = playerIDs[playerIDs.Count - 1];
+					json["character"] = playerIDs.Count - 1;
+					Emit("character", json);
+				}
+			
+				if(playerIDs.Count > 32)
+				{
+					playerIDs.RemoveAt(playerIDs.Count - 1);
+				}
+			}
+		
+			if(selector == "update")
+			{
+				string id = data.ToString("id");
+				float angle = data.ToFloat("angle");
+				float length = data.ToFloat("length");
+			
+				// Input for an unknown id is ignored.
+				for(int i = 0; i < players.Count; i++)
+				{
+					if(id == playerScripts[i].id)
+					{
+						playerScripts[i].angle = angle;
+						playerScripts[i].length = length;
+					}
 				}
 			}
 		}
@@ -254,11 +263,14 @@ public class MainScript : MonoBehaviour {
 		
 		// At most one player object is created per frame, so several joiners are caught up over
 		// successive frames.
-		if(playerIDs.Count > players.Count)
+		lock(playerIDs)
 		{
-			players.Add((GameObject) Instantiate(player));
-			playerScripts.Add(players[players.Count - 1].GetComponent<PlayerScript>());
-			playerScripts[playerScripts.Count - 1].id = playerIDs[playerScripts.Count - 1];
+			if(playerIDs.Count > players.Count)
+			{
+				players.Add((GameObject) Instantiate(player));
+				playerScripts.Add(players[players.Count - 1].GetComponent<PlayerScript>());
+				playerScripts[playerScripts.Count - 1].id = playerIDs[playerScripts.Count - 1];
+			}
 		}
 		
 		// Cats only spawn after the title screen and between rounds.
@@ -309,6 +321,9 @@ public class MainScript : MonoBehaviour {
 	
 	void OnApplicationQuit()
 	{
-		socket.Close();	
+		if(socket != null)
+		{
+			socket.Close();
+		}
 	}	
 }

@@ -12,7 +12,7 @@ using Xunit;
 // claw must move or meet a trigger, the physics. Controllers are socket.io clients on the relay.
 public class GameTests : IDisposable
 {
-	static string host = File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "ip.txt"));
+	static string host = File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "ip.txt")).Trim();
 	MainScript main;
 	ClawHorizontalScript claw;
 	
@@ -189,7 +189,10 @@ public class GameTests : IDisposable
 		Until(() => crowd.Got("full") != null);
 		Assert.Equal(32, crowd.received.FindAll(text => text.Contains("character")).Count);
 		
+		// The one told full has no player object to stop the cats spawning.
+		Frames(33);
 		StartRound();
+		Assert.Equal(32, Cats().Count);
 		Controller late = new Controller().Join();
 		Assert.NotNull(late.Got("inprogress"));
 	}
