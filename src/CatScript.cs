@@ -13,8 +13,8 @@ public class CatScript : MonoBehaviour
     public void UpdateControls(float _angle, float _length)
     {
 		// The cat's facing comes from the rotation of child GameObject1, converted from degrees to
-		// radians (0.0174532925 is pi/180).
-		float theta = 0.0174532925f * transform.Find("GameObject1").transform.rotation.eulerAngles.z;
+		// radians.
+		float theta = Mathf.Deg2Rad * transform.Find("GameObject1").transform.rotation.eulerAngles.z;
 		
 		// A zero or negative length from the phone means no input, and the cat returns to its rest
 		// shape.
@@ -61,7 +61,7 @@ public class CatScript : MonoBehaviour
     {
 		// The mesh corners follow the rotation of GameObject1 so that the face stays aligned with
 		// the body.
-		float theta = 0.0174532925f * transform.Find("GameObject1").transform.rotation.eulerAngles.z;
+		float theta = Mathf.Deg2Rad * transform.Find("GameObject1").transform.rotation.eulerAngles.z;
 		
         float y = Mathf.Sin(theta);
         float x = Mathf.Cos(theta);

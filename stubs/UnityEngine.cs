@@ -249,6 +249,7 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float) Math.PI;
+		public const float Deg2Rad = PI / 180;
 		
 		public static float Sqrt(float f) { return (float) Math.Sqrt(f); }
 		public static float Sin(float f) { return (float) Math.Sin(f); }
