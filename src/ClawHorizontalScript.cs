@@ -12,7 +12,7 @@ public class ClawHorizontalScript : MonoBehaviour
 	public bool isInProgress = false;
 	public bool isOver = false;
 
-	private int drops = 0;
+	private int misses = 0;
 	private float dropWait = 0;
 	private float dropTime = 0;
 	private bool isDropping = false;
@@ -243,16 +243,16 @@ public class ClawHorizontalScript : MonoBehaviour
 					{
 						restart(Mathf.RoundToInt(10 + 10 * Random.value));
 						isClawClosed = false;
-						drops++;
-						if(drops >= 2)
+						misses++;
+						if(misses >= 2)
 						{
 							bringInWalls();
-							drops = 0;
+							misses = 0;
 						}
 					}
 					else
 					{
-						drops = 0;
+						misses = 0;
 					}
 				}
 				// Cats are only eliminated when the claw reaches the top trigger while lifting.
