@@ -65,7 +65,7 @@ public class ClawHorizontalScript : MonoBehaviour
 		
 		// dropCount is the number of trigger crossings before the claw drops. Hitting a side
 		// trigger uses up 2.
-		dropCount = Mathf.RoundToInt(_steps);
+		dropCount = _steps;
 	}
 	
 	
