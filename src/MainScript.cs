@@ -36,16 +36,16 @@ public class MainScript : MonoBehaviour {
 	
 	public GameObject title;
 	
-	private void Emit(string _data, JSON _json)
+	private void Emit(string _selector, JSON _json)
 	{
 		// Every message is one JSON object, and the "selector" field names the event.
-		_json["selector"] = _data;
+		_json["selector"] = _selector;
 		socket.Send(_json.serialized);
 	}
 	
-	private void Send(string _data)
+	private void Send(string _selector)
 	{
-		Emit(_data, new JSON ());
+		Emit(_selector, new JSON ());
 	}
 	
 	// Use this for initialization
