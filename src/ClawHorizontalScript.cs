@@ -1,5 +1,4 @@
 using UnityEngine;
-using IxnoLio;
 
 public class ClawHorizontalScript : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using IxnoLio;
 
 namespace IxnoLio {
 	public class PlayerScript : MonoBehaviour {
